@@ -1,0 +1,24 @@
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Android.OS;
+using Android.Graphics;
+using Java.Lang;
+using DalvaRia.Forms;
+using Xamarin.Forms;
+
+namespace DalvaRia.Droid
+{
+    [Activity(Label = "Home")]
+    public class HomeActivity : Activity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            // Keeps the current-activity plugin pointed at this activity for code that looks it
+            // up.
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, savedInstanceState);
+        }
+    }
+}
