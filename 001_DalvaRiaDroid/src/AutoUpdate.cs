@@ -126,10 +126,8 @@ namespace DalvaRia.Droid
         {
             try
             {
-                // The download name comes from the URL, while InstallApk and GetPackageVersion
-                // look for PackageName + ".apk"; the two must agree for the install to find the
-                // file.
-                string fileName = Path.GetFileName(apkAddress);
+                // Saved as PackageName + ".apk", the name InstallApk and GetPackageVersion read.
+                string fileName = _context.PackageName + ".apk";
                 DownloadManager.Request request = new DownloadManager.Request(Android.Net.Uri.Parse(apkAddress));
                 //apk存储路径
                 string directoryPath = "";

@@ -3,9 +3,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Graphics;
 using Java.Lang;
-using DalvaRia.Forms;
 using Xamarin.Forms;
 
 namespace DalvaRia.Droid

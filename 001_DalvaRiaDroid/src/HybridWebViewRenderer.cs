@@ -8,8 +8,9 @@ using Xamarin.Forms.Platform.Android;
 using Java.Interop;
 using Java.Lang;
 using Plugin.CurrentActivity;
-using Android.Systems;
 using Android.Provider;
+
+[assembly: ExportRenderer(typeof(DalvaRia.HybridWebView), typeof(HybridWebViewRenderer))]
 
 namespace DalvaRia.Droid
 {

@@ -3,20 +3,15 @@ using Android.OS;
 using Xamarin.Forms.Platform.Android;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
-using Park.Forms;
 
 using System;
 using System.Threading;
-using Android.Speech.Tts;
 using Android.Content;
 using Android.Widget;
 using Android.Content.PM;
-using Android.Graphics;
 using Android.Support.V4.App;
 using Android.Support.V4.Content;
-using Android.Media;
 using Android.Views;
-using Android.Views.InputMethods;
 
 namespace DalvaRia.Droid
 {

@@ -30,6 +30,23 @@ namespace DalvaRia.Droid
 	/// </summary>
 	public partial class Resource
 	{
+		public partial class Layout
+		{
+			// aapt resource value: 0x7F0B0001
+			public const int Tabbar = 2131427329;
+			// aapt resource value: 0x7F0B0002
+			public const int Toolbar = 2131427330;
+
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Layout()
+			{
+			}
+		}
+
         public partial class Styleable
         {
 			static Styleable()

@@ -4,6 +4,8 @@ using Android.Content.PM;
 using Android.Support.Design.Widget;
 using DalvaRia.Common;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MyTabbedPage), typeof(DalvaRia.Droid.TabbedRenderer))]
+
 namespace DalvaRia.Droid
 {
     /// <summary>

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using DalvaRia.Common;
 namespace DalvaRia
 {
     public class HomePage : MyTabbedPage
@@ -131,7 +132,7 @@ namespace DalvaRia
                             if (!string.IsNullOrEmpty(prog1))
                             {
                                 var progs = prog1.Split(',');
-                                string queryString = "";
+                                string queryString = "&";
                                 if (semus[i].OriginalUrl.IndexOf("?")<0)
                                 {
                                     queryString = "?";
@@ -150,7 +151,7 @@ namespace DalvaRia
 
                                 if (queryString.Length > 1)
                                 {
-                                    queryString = queryString.Trim('&');
+                                    queryString = queryString.TrimEnd('&');
                                     semus[i].Url = semus[i].OriginalUrl + queryString;
                                 }
                             }
