@@ -27,7 +27,9 @@ namespace CloudApi
                 builder.WebHost.UseUrls(Url);
             }
             var app = builder.Build();
-            string root = AppContext.BaseDirectory;
+            // --data names the data file; the packages lie in apk/ beside it
+            string data = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "apps.json");
+            string root = Path.GetDirectoryName(Path.GetFullPath(data));
             app.MapGet("/apk/{file}", (string file) =>
             {
                 string path = Path.Combine(root, "apk", Path.GetFileName(file));
@@ -39,7 +41,7 @@ namespace CloudApi
                 {
                     return Results.NotFound();
                 }
-                var apps = JsonNode.Parse(File.ReadAllText(Path.Combine(root, "apps.json")));
+                var apps = JsonNode.Parse(File.ReadAllText(data));
                 JsonNode found = AppCode == null ? null : apps[AppCode];
                 if (action == "GetAppMenu")
                 {

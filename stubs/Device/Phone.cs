@@ -33,6 +33,9 @@ namespace Device
         public static int Main(string[] args)
         {
             Console.OutputEncoding = Encoding.UTF8;
+            Host.Storage = System.Environment.GetEnvironmentVariable("DEVICE_STORAGE") ?? Host.Storage;
+            Host.Api = int.Parse(System.Environment.GetEnvironmentVariable("DEVICE_API") ?? "28");
+            Host.MediaMounted = System.Environment.GetEnvironmentVariable("DEVICE_MEDIA") != "unmounted";
             var phone = new Phone(Console.Out);
             phone.Launch();
             var lines = new BlockingCollection<string>();
@@ -60,12 +63,9 @@ namespace Device
             return 0;
         }
 
-        /// <summary>Takes the device settings, installs the app and starts its launcher activity.</summary>
+        /// <summary>Installs the app and starts its launcher activity.</summary>
         public Activity Launch()
         {
-            Host.Storage = System.Environment.GetEnvironmentVariable("DEVICE_STORAGE") ?? Host.Storage;
-            Host.Api = int.Parse(System.Environment.GetEnvironmentVariable("DEVICE_API") ?? "28");
-            Host.MediaMounted = System.Environment.GetEnvironmentVariable("DEVICE_MEDIA") != "unmounted";
             Type launcher = Assembly.Load("DalvaRia.Droid").GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             output.WriteLine("launching " + launcher.Name + " (API " + Host.Api + ", storage " + Host.Storage + ")");
             Activity activity = Host.Launch(launcher);
