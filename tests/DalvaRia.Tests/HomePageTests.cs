@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Web;
 using AndroidHost;
 using Xamarin.Forms;
@@ -81,7 +82,7 @@ namespace DalvaRia.Tests
         }
 
         [Fact]
-        public void ClearCache_ClearsStorageAndCookiesThenEndsTheProcess()
+        public async Task ClearCache_ClearsStorageAndCookiesThenEndsTheProcess()
         {
             new TestDevice();
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
@@ -92,13 +93,13 @@ namespace DalvaRia.Tests
                 device.StandardInput.WriteLine("js nologin:{\"UserName\":\"zhang\"}");
                 device.StandardInput.WriteLine("js ClearCache");
                 device.StandardInput.Flush();
-                var output = device.StandardOutput.ReadToEndAsync();
-                Assert.True(device.WaitForExit(20000));
+                string output = await device.StandardOutput.ReadToEndAsync().WaitAsync(TimeSpan.FromSeconds(20));
+                Assert.True(device.WaitForExit(5000));
                 Assert.NotEqual(0, device.ExitCode);
-                Assert.Contains("web storage cleared", output.Result);
-                Assert.Contains("cookies cleared", output.Result);
-                Assert.Contains("toast: 缓存清除完毕,程序将自动退出。", output.Result);
-                Assert.Contains("window.callback=true;", output.Result);
+                Assert.Contains("web storage cleared", output);
+                Assert.Contains("cookies cleared", output);
+                Assert.Contains("toast: 缓存清除完毕,程序将自动退出。", output);
+                Assert.Contains("window.callback=true;", output);
             }
         }
     }
