@@ -29,11 +29,8 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static Context Context { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });

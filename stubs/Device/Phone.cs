@@ -138,7 +138,7 @@ namespace Device
         string Tap(string argument)
         {
             var tabs = Xamarin.Forms.Application.Current.MainPage as TabbedPage;
-            var bar = Platform.GetRenderer(tabs) == null ? null : typeof(TabbedPageRenderer).GetField("_bottomNavigationView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Platform.GetRenderer(tabs)) as BottomNavigationView;
+            var bar = TabBar(tabs);
             if (bar == null || bar.Visibility != ViewStates.Visible)
             {
                 return "no tab bar on screen";
@@ -149,6 +149,13 @@ namespace Device
             }
             bar.Tap(number - 1);
             return null;
+        }
+
+        /// <summary>The bottom bar of the tabbed page's renderer (a private field, as the app's TabbedRenderer reads it).</summary>
+        static BottomNavigationView TabBar(TabbedPage tabs)
+        {
+            var renderer = Platform.GetRenderer(tabs);
+            return renderer == null ? null : typeof(TabbedPageRenderer).GetField("_bottomNavigationView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(renderer) as BottomNavigationView;
         }
 
         static Android.Webkit.WebView OnScreenWebView()
@@ -178,8 +185,7 @@ namespace Device
                     string icon = tab.IconImageSource is UriImageSource uri ? uri.Uri.ToString() : (tab.IconImageSource as FileImageSource)?.File;
                     screen.AppendLine("tab " + (tabs.Children.IndexOf(tab) + 1) + ": " + tab.Title + " [" + icon + "]" + (tab == tabs.CurrentPage ? " (selected)" : ""));
                 }
-                var bar = typeof(TabbedPageRenderer).GetField("_bottomNavigationView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Platform.GetRenderer(tabs)) as BottomNavigationView;
-                screen.AppendLine("tab bar: " + bar.Visibility.ToString().ToLowerInvariant());
+                screen.AppendLine("tab bar: " + TabBar(tabs).Visibility.ToString().ToLowerInvariant());
                 screen.AppendLine("depth: " + (tabs.CurrentPage as NavigationPage)?.Navigation.NavigationStack.Count);
             }
             var webView = OnScreenWebView();

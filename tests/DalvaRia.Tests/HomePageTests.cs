@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web;
 using AndroidHost;
@@ -84,7 +85,7 @@ namespace DalvaRia.Tests
         [Fact]
         public async Task ClearCache_ClearsStorageAndCookiesThenEndsTheProcess()
         {
-            new TestDevice();
+            RuntimeHelpers.RunClassConstructor(typeof(TestDevice).TypeHandle);
             var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
             start.Environment["http_proxy"] = CloudApi.Program.Url;
             start.Environment["DEVICE_STORAGE"] = Directory.CreateTempSubdirectory("device").FullName;
