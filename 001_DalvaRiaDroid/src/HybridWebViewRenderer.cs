@@ -36,7 +36,7 @@ namespace DalvaRia.Droid
             if (e.OldElement != null)
             {
                 Control.RemoveJavascriptInterface("JS2CS");
-                ((HybridWebView)Element).Cleanup();
+                ((HybridWebView)e.OldElement).Cleanup();
             }
             if (e.NewElement != null)
             {
@@ -66,7 +66,7 @@ namespace DalvaRia.Droid
         {
             if (disposing)
             {
-                ((HybridWebView)Element).Cleanup();
+                ((HybridWebView)Element)?.Cleanup();
             }
 
             base.Dispose(disposing);

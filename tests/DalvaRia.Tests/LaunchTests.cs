@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Web;
+using DalvaRia.Droid;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace DalvaRia.Tests
@@ -17,6 +19,15 @@ namespace DalvaRia.Tests
             Assert.Contains("page: IndexPage", device.Run("js hello"));
             Assert.Contains("page: MainPage\nweb view: file:///android_asset/login.html (InvokeCS ready)", device.Run("js login"));
             Assert.Contains("page: HomePage", new TestDevice().Run("js nologin:{\"UserName\":\"zhang\"}"));
+            // A renderer detached from its web view cleans up that web view, which then reaches no page.
+            new TestDevice();
+            var webView = (HybridWebView)((ContentPage)Application.Current.MainPage).Content;
+            var renderer = (HybridWebViewRenderer)Platform.GetRenderer(webView);
+            renderer.SetElement(null);
+            renderer.Dispose();
+            webView.InvokeAction("login");
+            AndroidHost.Host.RunPending();
+            Assert.IsType<IndexPage>(Application.Current.MainPage);
         }
 
         [Fact]
