@@ -7,6 +7,7 @@ using Android.Widget;
 using Plugin.CurrentActivity;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Json;
 using Xamarin.Forms;
@@ -34,7 +35,7 @@ namespace DalvaRia.Droid
         public decimal GetVersionName()
         {
             string versionNames = _context.PackageManager.GetPackageInfo(_context.PackageName, 0).VersionName;
-            return Convert.ToDecimal(versionNames);
+            return Convert.ToDecimal(versionNames, CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// 获取更新包版本
@@ -57,7 +58,7 @@ namespace DalvaRia.Droid
             }
             // Returns 0 when no package file exists or it cannot be parsed, which CheckVersion
             // treats as "nothing downloaded yet".
-            return Convert.ToDecimal(version);
+            return Convert.ToDecimal(version, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -68,9 +69,9 @@ namespace DalvaRia.Droid
             // Runs on a thread-pool thread, so every dialog below is posted to the main thread.
             decimal nowVersion = GetVersionName();
             decimal packageVersion = GetPackageVersion();
-            // A package already on disk is offered for install without asking the server; the
-            // server is only queried when none exists.
-            if (packageVersion != 0)
+            // A package on disk newer than the running app is offered for install without asking
+            // the server; the server is queried when none exists or it is not newer.
+            if (nowVersion < packageVersion)
             {
                 // Decimal comparison, so "1.10" equals "1.1" and is lower than "1.2".
                 if (nowVersion < packageVersion)
@@ -98,7 +99,7 @@ namespace DalvaRia.Droid
                 string version = jsonValue == null ? "" : jsonValue["version"].ToString();
                 version = version.Replace("\"", "").Replace("v", "");
                 // An empty version means the server gave nothing, and no prompt is shown.
-                if (version != "" && nowVersion < Convert.ToDecimal(version))
+                if (version != "" && nowVersion < Convert.ToDecimal(version, CultureInfo.InvariantCulture))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -57,9 +57,9 @@ namespace DalvaRia.Droid
         private bool GetPersimmions()
         {
             bool ret = false;
-            // The permission is requested only on versions above M; true means a request is in
-            // flight.
-            if (Build.VERSION.SdkInt > BuildVersionCodes.M)
+            // The permission is requested from M on, where runtime permissions apply; true means a
+            // request is in flight.
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted)
                 {

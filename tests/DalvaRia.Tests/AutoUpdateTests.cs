@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Android.App;
 using Android.Content;
@@ -21,18 +22,17 @@ namespace DalvaRia.Tests
             string storage = Directory.CreateTempSubdirectory("device").FullName;
             TestDevice.WriteApk(Path.Combine(TestDevice.Downloads(storage), Saved), package, version, certificate);
             var device = new TestDevice(api, storage, "null");
-            if (api > 23)
-            {
-                device.Run("allow");
-            }
+            device.Run("allow");
             return device;
         }
 
         [Fact]
         public void Permission_DenyToastsAndChecksNothing_AllowChecks()
         {
+            const string Prompt = "permission prompt: android.permission.READ_EXTERNAL_STORAGE, android.permission.WRITE_EXTERNAL_STORAGE";
+            Assert.Contains(Prompt, new TestDevice(23).Phone.Screen());
             var device = new TestDevice();
-            Assert.Contains("permission prompt: android.permission.READ_EXTERNAL_STORAGE, android.permission.WRITE_EXTERNAL_STORAGE", device.Phone.Screen());
+            Assert.Contains(Prompt, device.Phone.Screen());
             Assert.Contains("toast: 权限获取失败,文件无法下载.", device.Run("deny"));
             Assert.False(Shows(Offer, 1500));
             new TestDevice().Run("allow");
@@ -77,6 +77,11 @@ namespace DalvaRia.Tests
             Assert.True(Shows(Offer));
             Host.Click("更新");
             Assert.NotNull(Host.SettingsScreen);
+            // Once that version runs, its package left on disk no longer stops the server's offer.
+            string installed = Directory.CreateTempSubdirectory("device").FullName;
+            TestDevice.WriteApk(Path.Combine(TestDevice.Downloads(installed), Saved), TestDevice.Package, "1.0");
+            new TestDevice(storage: installed).Run("allow");
+            Assert.True(Shows(Offer));
         }
 
         [Theory]
@@ -113,10 +118,20 @@ namespace DalvaRia.Tests
         [InlineData("1.10", true)]
         [InlineData("1.0", false)]
         [InlineData("0.9", false)]
-        public void VersionOnDisk_IsComparedAsADecimal(string version, bool offered)
+        [InlineData("2", true, "de-DE")]
+        public void VersionOnDisk_IsComparedAsADecimal(string version, bool offered, string culture = "")
         {
-            WithPackageOnDisk(TestDevice.Package, version);
-            Assert.Equal(offered, Shows(Offer, 1500));
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                WithPackageOnDisk(TestDevice.Package, version);
+                Assert.Equal(offered, Shows(Offer, 1500));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         [Fact]
