@@ -120,7 +120,7 @@ namespace DalvaRia
                 string jsonParam = method.Substring(11);
                 var jobj = JObject.Parse(jsonParam);
                 string smenuName = jobj["title"].ToString();
-                AppMenu smenu = menuInfo.First(a=> a.Name==smenuName);
+                AppMenu smenu = menuInfo.FirstOrDefault(a=> a.Name==smenuName);
                 if (smenu != null)
                 {
                     List<AppMenu> semus = menuInfo.Where(a => a.FID == smenu.FID);

@@ -36,6 +36,7 @@ namespace DalvaRia.Tests
         public void ChangeMenu_ShowsTheLevelWithItsQueryJoinedByQuestionMarkOrAmpersand()
         {
             var device = TestDevice.Home();
+            Assert.Contains("tab 1: 首页 [home.png] (selected)", device.Run("js ChangeMenu:{\"title\":\"无此菜单\"}"));
             device.Run(ChangeMenu);
             string user = HttpUtility.UrlEncode("{\"UserName\":\"zhang\"}");
             Assert.Equal(new[] { "设备列表", "报警记录", "全屏监控", "趋势图" }, Home.Children.Select(tab => tab.Title));
