@@ -66,16 +66,19 @@ namespace DalvaRia.Droid
                             });
                             builder.Show();
                         }
+                    }
+                    catch (Exception ex)
+                    {
+                        Toast.MakeText(context, ex.Message, ToastLength.Long).Show();
+                    }
+                    finally
+                    {
                         if (download != null)
                         {
                             download.Close();
                         }
                     }
-                    catch (Exception)
-                    {
-                    }
-                    // Unregisters even when the query throws, since the exception is swallowed
-                    // above.
+                    // Unregisters even when the query throws, after the error is shown above.
                     context.UnregisterReceiver(this);
                 }
             }

@@ -21,7 +21,10 @@ namespace DalvaRia
             {
                 var buffer = myEncoding.GetBytes(strParamJson);
                 httprequest.ContentLength = buffer.Length;
-                httprequest.GetRequestStream().Write(buffer, 0, buffer.Length);
+                using (Stream requestStream = httprequest.GetRequestStream())
+                {
+                    requestStream.Write(buffer, 0, buffer.Length);
+                }
             }
             else
             {
