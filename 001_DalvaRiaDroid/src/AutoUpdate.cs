@@ -70,26 +70,23 @@ namespace DalvaRia.Droid
             decimal nowVersion = GetVersionName();
             decimal packageVersion = GetPackageVersion();
             // A package on disk newer than the running app is offered for install without asking
-            // the server; the server is queried when none exists or it is not newer.
+            // the server; the server is queried when none exists or it is not newer. Decimal
+            // comparison, so "1.10" equals "1.1" and is lower than "1.2".
             if (nowVersion < packageVersion)
             {
-                // Decimal comparison, so "1.10" equals "1.1" and is lower than "1.2".
-                if (nowVersion < packageVersion)
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        AlertDialog.Builder builder = new AlertDialog.Builder(_context);
-                        builder.SetTitle("软件更新");
-                        builder.SetCancelable(false);
-                        builder.SetIcon(Android.Resource.Drawable.IcDialogInfo);
-                        builder.SetMessage("检测到新版本,是否更新?");
-                        builder.SetNeutralButton("更新", (a, e) => {
-                            InstallApk();
-                        });
-                        builder.SetNegativeButton("取消", (a, e) => { });
-                        builder.Show();
+                    AlertDialog.Builder builder = new AlertDialog.Builder(_context);
+                    builder.SetTitle("软件更新");
+                    builder.SetCancelable(false);
+                    builder.SetIcon(Android.Resource.Drawable.IcDialogInfo);
+                    builder.SetMessage("检测到新版本,是否更新?");
+                    builder.SetNeutralButton("更新", (a, e) => {
+                        InstallApk();
                     });
-                }
+                    builder.SetNegativeButton("取消", (a, e) => { });
+                    builder.Show();
+                });
             }
             else
             {
