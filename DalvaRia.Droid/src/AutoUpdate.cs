@@ -34,8 +34,8 @@ namespace DalvaRia.Droid
         /// <returns></returns>
         public decimal GetVersionName()
         {
-            string versionNames = _context.PackageManager.GetPackageInfo(_context.PackageName, 0).VersionName;
-            return Convert.ToDecimal(versionNames, CultureInfo.InvariantCulture);
+            string versionName = _context.PackageManager.GetPackageInfo(_context.PackageName, 0).VersionName;
+            return Convert.ToDecimal(versionName, CultureInfo.InvariantCulture);
         }
         /// <summary>
         /// 获取更新包版本
@@ -108,8 +108,8 @@ namespace DalvaRia.Droid
                         builder.SetNeutralButton("更新", (a, e) => {
                             // The download link is read only when the user accepts, from the same
                             // JSON fetched above.
-                            string downloadubrl = jsonValue["url"].ToString().Replace("\"", "");
-                            DownloadUpdateFile(downloadubrl);
+                            string downloadUrl = jsonValue["url"].ToString().Replace("\"", "");
+                            DownloadUpdateFile(downloadUrl);
                             Toast.MakeText(_context, "更新安装包已在后台运行", ToastLength.Long).Show();
                         });
                         builder.SetNegativeButton("取消", (a, e) => { });
@@ -216,10 +216,10 @@ namespace DalvaRia.Droid
             }
             if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
-                Android.Net.Uri photoUri = Android.Support.V4.Content.FileProvider.GetUriForFile(_context, _context.PackageName + ".provider", apkPath);
+                Android.Net.Uri apkUri = Android.Support.V4.Content.FileProvider.GetUriForFile(_context, _context.PackageName + ".provider", apkPath);
                 Intent install = new Intent("android.intent.action.INSTALL_PACKAGE");
                 install.AddFlags(ActivityFlags.GrantReadUriPermission);
-                install.SetDataAndType(photoUri, "application/vnd.android.package-archive");
+                install.SetDataAndType(apkUri, "application/vnd.android.package-archive");
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     // From Android O on, installing needs the per-app "unknown sources"
@@ -248,10 +248,10 @@ namespace DalvaRia.Droid
             }
             else
             {
-                Android.Net.Uri photoUri = Android.Net.Uri.FromFile(apkPath);
+                Android.Net.Uri apkUri = Android.Net.Uri.FromFile(apkPath);
                 Intent install = new Intent("android.intent.action.INSTALL_PACKAGE");
                 install.SetFlags(ActivityFlags.NewTask);
-                install.SetDataAndType(photoUri, "application/vnd.android.package-archive");
+                install.SetDataAndType(apkUri, "application/vnd.android.package-archive");
                 _context.StartActivity(install);
             }
         }

@@ -41,7 +41,7 @@ namespace DalvaRia.Droid
 
 
             //获取权限
-            if (!GetPersimmions())
+            if (!GetPermissions())
             {
                 AutoUpdate update = new AutoUpdate(this);
                 ThreadPool.QueueUserWorkItem((a) =>
@@ -54,7 +54,7 @@ namespace DalvaRia.Droid
 
 
         //下载权限检查.没有权限就去申请权限
-        private bool GetPersimmions()
+        private bool GetPermissions()
         {
             bool ret = false;
             // The permission is requested from M on, where runtime permissions apply; true means a
