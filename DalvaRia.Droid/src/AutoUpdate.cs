@@ -206,7 +206,7 @@ namespace DalvaRia.Droid
         // 安装APK文件
         public void InstallApk(bool bNeedPermission = true)
         {
-            var apkPath = new Java.IO.File(new Java.IO.File(_context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads), ""), _context.PackageName + ".apk");
+            var apkPath = new Java.IO.File(_context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads), _context.PackageName + ".apk");
             // Refuses to install unless package name and signing certificates match the running
             // app.
             if (!IsSignedLikeInstalledApp(apkPath.AbsolutePath))

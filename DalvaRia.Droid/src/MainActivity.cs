@@ -34,8 +34,7 @@ namespace DalvaRia.Droid
 
             // Update server address passed to the shared App.
             string updateUrl = "http://update.example:15084/AppView/CloudMethod/control/posthandler.ashx";
-            string packName = this.PackageName;
-            mainApp = new App(updateUrl, packName);
+            mainApp = new App(updateUrl, PackageName);
 
             LoadApplication(mainApp);
 

@@ -26,9 +26,8 @@ namespace DalvaRia
             SelectedTabColor = Color.FromHex("1078c1");
             this.On<Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);//安卓工具栏在底部
             this.On<Android>().SetIsSwipePagingEnabled(false);//安卓禁用滑动
-            string appCode = App.appCode;
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            dic.Add("AppCode", appCode.Split('.')[2]);
+            dic.Add("AppCode", App.appCode.Split('.')[2]);
             CloudMethod.strApiUrl = App.cloudPath;
             string result = CloudMethod.GetAppMenu(dic);
             var jobj = JObject.Parse(result);
